@@ -1,0 +1,138 @@
+-- ELMERA: the two databases of Datos.Constantes, their tables and the stored procedures
+-- that ComunLogica calls, in MariaDB's SQL. Loading it again keeps the rows.
+
+CREATE DATABASE IF NOT EXISTS elmera_general;
+USE elmera_general;
+
+CREATE TABLE IF NOT EXISTS gen_tipo (
+    TIP_ID INT AUTO_INCREMENT PRIMARY KEY,
+    TIP_TIPO VARCHAR(50) NOT NULL,
+    TIP_CODIGO VARCHAR(50) NOT NULL,
+    TIP_DESCRIPCION VARCHAR(200),
+    TIP_ORDEN INT,
+    TIP_ID_PADRE INT,
+    TIP_ES_PADRE INT,
+    TIP_ESTADO INT,
+    TIP_USUARIO_CREA VARCHAR(50),
+    TIP_FECHA_CREA DATETIME,
+    TIP_USUARIO_MOD VARCHAR(50),
+    TIP_FECHA_MOD DATETIME,
+    UNIQUE (TIP_TIPO, TIP_CODIGO)
+);
+
+-- Tax rate of a product and tax type from the date it starts.
+CREATE TABLE IF NOT EXISTS gen_impuesto (
+    IMP_PRODUCTO INT NOT NULL,
+    IMP_TIPO VARCHAR(50) NOT NULL,
+    IMP_FECHA_DESDE DATE NOT NULL,
+    IMP_VALOR DECIMAL(10,4) NOT NULL,
+    PRIMARY KEY (IMP_PRODUCTO, IMP_TIPO, IMP_FECHA_DESDE)
+);
+
+DELIMITER //
+CREATE OR REPLACE PROCEDURE prc_gen_mantenimiento_tipo(IN varSentencia VARCHAR(30), IN intID INT,
+    IN varTipo VARCHAR(50), IN varCodigo VARCHAR(50), IN varDescripcion VARCHAR(200), IN intIDPADRE INT,
+    IN intEsPadre INT, IN intOrden INT, IN intEstado INT, IN varUsuarioCrea VARCHAR(50), IN datFechaCrea DATETIME)
+BEGIN
+    CASE varSentencia
+    WHEN 'SELECT_TIPO' THEN
+        SELECT TIP_CODIGO, TIP_DESCRIPCION FROM gen_tipo WHERE TIP_TIPO = varTipo AND TIP_ESTADO = 1 ORDER BY TIP_ORDEN;
+    WHEN 'SELECT_TIPO_CHECK' THEN
+        SELECT TIP_CODIGO, TIP_DESCRIPCION FROM gen_tipo WHERE TIP_TIPO = varTipo ORDER BY TIP_ORDEN;
+    WHEN 'SELECT_TIPO_VAL' THEN
+        SELECT TIP_CODIGO, TIP_DESCRIPCION FROM gen_tipo WHERE TIP_TIPO = varTipo AND TIP_DESCRIPCION = varDescripcion;
+    WHEN 'SELECT_TODOS' THEN
+        SELECT * FROM gen_tipo WHERE TIP_TIPO = varTipo ORDER BY TIP_ORDEN;
+    WHEN 'SELECT_UNO' THEN
+        SELECT * FROM gen_tipo WHERE TIP_ID = intID;
+    WHEN 'SELECT ID' THEN
+        SELECT * FROM gen_tipo WHERE TIP_CODIGO = varCodigo ORDER BY TIP_ID;
+    WHEN 'SELECT PADRE' THEN
+        SELECT * FROM gen_tipo WHERE TIP_ID_PADRE = intIDPADRE AND TIP_ESTADO = 1 ORDER BY TIP_ORDEN;
+    WHEN 'SELECT PADRE C' THEN
+        SELECT * FROM gen_tipo WHERE TIP_ID_PADRE = intIDPADRE ORDER BY TIP_ORDEN;
+    WHEN 'SELECT_IMPUESTO' THEN
+        SELECT IMP_VALOR FROM gen_impuesto WHERE IMP_PRODUCTO = intOrden AND IMP_TIPO = varTipo
+            AND IMP_FECHA_DESDE <= datFechaCrea ORDER BY IMP_FECHA_DESDE DESC LIMIT 1;
+    WHEN 'INSERT' THEN
+        INSERT INTO gen_tipo (TIP_TIPO, TIP_CODIGO, TIP_DESCRIPCION, TIP_ID_PADRE, TIP_ES_PADRE, TIP_ORDEN, TIP_ESTADO,
+            TIP_USUARIO_CREA, TIP_FECHA_CREA)
+        VALUES (varTipo, varCodigo, varDescripcion, intIDPADRE, intEsPadre, intOrden, intEstado, varUsuarioCrea, NOW());
+        SELECT LAST_INSERT_ID() AS TIP_ID;
+    WHEN 'UPDATE' THEN
+        UPDATE gen_tipo SET TIP_TIPO = varTipo, TIP_CODIGO = varCodigo, TIP_DESCRIPCION = varDescripcion,
+            TIP_ID_PADRE = intIDPADRE, TIP_ES_PADRE = intEsPadre, TIP_ORDEN = intOrden, TIP_ESTADO = intEstado,
+            TIP_USUARIO_MOD = varUsuarioCrea, TIP_FECHA_MOD = NOW()
+        WHERE TIP_ID = intID;
+    WHEN 'UPDATE_TIPO' THEN
+        UPDATE gen_tipo SET TIP_DESCRIPCION = varDescripcion, TIP_ID_PADRE = intIDPADRE, TIP_ES_PADRE = intEsPadre,
+            TIP_ORDEN = intOrden, TIP_ESTADO = intEstado, TIP_USUARIO_MOD = varUsuarioCrea, TIP_FECHA_MOD = NOW()
+        WHERE TIP_TIPO = varTipo AND TIP_CODIGO = varCodigo;
+    END CASE;
+END //
+DELIMITER ;
+
+CREATE DATABASE IF NOT EXISTS elmera_punto_venta;
+USE elmera_punto_venta;
+
+CREATE TABLE IF NOT EXISTS ptv_caja (
+    CAJ_ID INT AUTO_INCREMENT PRIMARY KEY,
+    EMP_ID INT NOT NULL,
+    CAJ_NOMBRE VARCHAR(100) NOT NULL,
+    CAJ_HOST VARCHAR(100) NOT NULL,
+    UNIQUE (EMP_ID, CAJ_HOST)
+);
+
+-- APE_ESTADO: 1 open, 0 closed.
+CREATE TABLE IF NOT EXISTS ptv_apertura (
+    APE_ID INT AUTO_INCREMENT PRIMARY KEY,
+    CAJ_ID INT NOT NULL REFERENCES ptv_caja (CAJ_ID),
+    APE_ESTADO INT NOT NULL,
+    APE_FECHA DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS ptv_movimiento_caja (
+    CMV_ID INT AUTO_INCREMENT PRIMARY KEY,
+    EMP_ID INT NOT NULL,
+    APE_ID INT NOT NULL REFERENCES ptv_apertura (APE_ID),
+    CMV_MONTO DECIMAL(12,2) NOT NULL,
+    TIP_MOVIMIENTO VARCHAR(50),
+    TIP_MOTIVO VARCHAR(50),
+    CMV_DESCRIPCION VARCHAR(200),
+    CMV_USUARIO_CREA VARCHAR(50),
+    CMV_FECHA_CREA DATETIME
+);
+
+DELIMITER //
+CREATE OR REPLACE PROCEDURE prc_ptv_mantenimiento_cajas(IN varSentencia VARCHAR(30), IN varCajHost VARCHAR(100),
+    IN intEmpId INT)
+BEGIN
+    DECLARE intCajId INT;
+    SET intCajId = (SELECT CAJ_ID FROM ptv_caja WHERE EMP_ID = intEmpId AND CAJ_HOST = varCajHost);
+    CASE varSentencia
+    WHEN 'SELECT CAJA' THEN
+        SELECT CAJ_NOMBRE FROM ptv_caja WHERE CAJ_ID = intCajId;
+    WHEN 'SELECT CAJA ID' THEN
+        SELECT CAJ_ID FROM ptv_caja WHERE CAJ_ID = intCajId;
+    WHEN 'SELECT APERTURA' THEN
+        SELECT APE_ESTADO FROM ptv_apertura WHERE CAJ_ID = intCajId ORDER BY APE_ID DESC LIMIT 1;
+    WHEN 'SELECT_APERTURA_ID' THEN
+        SELECT APE_ID FROM ptv_apertura WHERE CAJ_ID = intCajId AND APE_ESTADO = 1 ORDER BY APE_ID DESC LIMIT 1;
+    WHEN 'SELECT CIERRE' THEN
+        SELECT COUNT(*) FROM ptv_apertura WHERE CAJ_ID = intCajId AND APE_ESTADO = 1;
+    END CASE;
+END //
+
+CREATE OR REPLACE PROCEDURE prc_ptv_mantenimiento_movimiento_cajas(IN varSentencia VARCHAR(30), IN intEmpId INT,
+    IN varUsuario VARCHAR(50), IN decMonto DECIMAL(12,2), IN varTipoMovimiento VARCHAR(50),
+    IN varTipoMotivo VARCHAR(50), IN varDescripcion VARCHAR(200), IN intAperturaId INT)
+BEGIN
+    CASE varSentencia
+    WHEN 'INSERTAR MOV' THEN
+        INSERT INTO ptv_movimiento_caja (EMP_ID, APE_ID, CMV_MONTO, TIP_MOVIMIENTO, TIP_MOTIVO, CMV_DESCRIPCION,
+            CMV_USUARIO_CREA, CMV_FECHA_CREA)
+        VALUES (intEmpId, intAperturaId, decMonto, varTipoMovimiento, varTipoMotivo, varDescripcion, varUsuario, NOW());
+        SELECT LAST_INSERT_ID() AS CMV_ID;
+    END CASE;
+END //
+DELIMITER ;
