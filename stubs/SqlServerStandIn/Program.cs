@@ -177,11 +177,13 @@ class Sesion(NetworkStream red)
     void Resultado(MySqlDataReader lector)
     {
         var columnas = lector.GetColumnSchema();
+        var clases = columnas.Select(c => Clase(c.DataType!)).ToArray();
         w.Write((byte)0x81); w.Write((ushort)columnas.Count);
-        foreach (var c in columnas)
+        for (int i = 0; i < columnas.Count; i++)
         {
+            var c = columnas[i];
             w.Write(0); w.Write((ushort)1); // user type, nullable
-            switch (Clase(c.DataType!))
+            switch (clases[i])
             {
                 case 'e': w.Write(new byte[] { 0x26, 8 }); break;
                 case 'd': w.Write(new byte[] { 0x6A, 17, (byte)c.NumericPrecision!, (byte)c.NumericScale! }); break;
@@ -197,7 +199,7 @@ class Sesion(NetworkStream red)
             for (int i = 0; i < columnas.Count; i++)
             {
                 var v = lector.GetValue(i);
-                var clase = Clase(columnas[i].DataType!);
+                var clase = clases[i];
                 if (v is DBNull) w.Write(clase == 's' ? new byte[] { 0xFF, 0xFF } : [0]);
                 else if (clase == 'e') { w.Write((byte)8); w.Write(Convert.ToInt64(v)); }
                 else if (clase == 'f')
