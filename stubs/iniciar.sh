@@ -11,7 +11,7 @@ fi
 mariadb-admin ping >/dev/null 2>&1 || service mariadb start
 mariadb < src/ELMERA1.0.1/BD/elmera.sql
 dotnet build -c Release -o stubs/SqlServerStandIn/bin/salida stubs/SqlServerStandIn >/dev/null
-pkill -f SqlServerStandIn.dll || true
+pkill -f SqlServerStandIn.dll && pidwait -f SqlServerStandIn.dll || true
 setsid dotnet stubs/SqlServerStandIn/bin/salida/SqlServerStandIn.dll </dev/null >/tmp/SqlServerStandIn.log 2>&1 &
 for i in $(seq 60); do
     (exec 3<>"/dev/tcp/127.0.0.1/$TDS_PUERTO") 2>/dev/null && exit 0
