@@ -30,23 +30,23 @@ namespace ComunLogica
         }
         public static int funSelectApertura(int intEmpId, string strHost)
         {
-            int intEstado = Convert.ToInt32(Datos.SqlData.Scalar(Datos.Constantes.BDD_PUNTO_VENTA, strSP,
+            int intAperturaId = Convert.ToInt32(Datos.SqlData.Scalar(Datos.Constantes.BDD_PUNTO_VENTA, strSP,
                                                 new SqlParameter("@varSentencia", "SELECT_APERTURA_ID"),
                                                 new SqlParameter("@varCajHost", strHost),
                                                 new SqlParameter("@intEmpId", intEmpId)
                                                 ));
 
-            return intEstado;
+            return intAperturaId;
         }
         public static int funSelectCajaId(int intEmpId, string strHost)
         {
-            int intEstado = Convert.ToInt32(Datos.SqlData.Scalar(Datos.Constantes.BDD_PUNTO_VENTA, strSP,
+            int intCajaId = Convert.ToInt32(Datos.SqlData.Scalar(Datos.Constantes.BDD_PUNTO_VENTA, strSP,
                                                 new SqlParameter("@varSentencia", "SELECT CAJA ID"),
                                                 new SqlParameter("@varCajHost", strHost),
                                                 new SqlParameter("@intEmpId", intEmpId)
                                                 ));
 
-            return intEstado;
+            return intCajaId;
         }
         public static bool funHabilitarCierre(int intEmpId, string strCajaHost)
         {
